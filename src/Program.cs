@@ -103,6 +103,11 @@ namespace VibepolloInstaller
             // Set before any window exists so the taskbar groups the windows under this fixed ID;
             // failures are ignored because it is cosmetic.
             TrySetExplicitAppUserModelId();
+            return RunWindow(arguments);
+        }
+
+        private static int RunWindow(InstallerArguments arguments)
+        {
             var app = new Application
             {
                 ShutdownMode = ShutdownMode.OnMainWindowClose
