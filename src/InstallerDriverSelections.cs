@@ -81,10 +81,9 @@ namespace VibepolloInstaller
 
         internal static int? Parse(object value)
         {
-            var parsed = 0;
             // Only 0 or 1 are accepted; "2", "yes" or an empty string give null. Both string and
             // DWORD values pass because the value is converted to text first.
-            if (value == null || !int.TryParse(Convert.ToString(value), out parsed) || (parsed != 0 && parsed != 1))
+            if (value == null || !int.TryParse(Convert.ToString(value), out var parsed) || (parsed != 0 && parsed != 1))
             {
                 return null;
             }
